@@ -7,7 +7,7 @@ here=$(cd "$(dirname "$0")" && pwd)
 dotnet build -c Release -v q "$here/UOPT.Tests.csproj"
 work=$(mktemp -d)
 export MONO_REGISTRY_PATH="$work/registry" UOPT_DRIVE_FILE="$work/drive"
-export LD_LIBRARY_PATH="$here/../stubs/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}"
+export LD_LIBRARY_PATH="$here/../stubs/lib${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" PATH="$here/../stubs/lib:$PATH"
 python3 "$here/../stubs/setup.py"
 if [ -z "$DISPLAY" ]; then
     export DISPLAY=:99
