@@ -73,6 +73,12 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 					{
 						Ui.Field<CheckBox>(dialog, "checkBoxEnable").Checked = false;
 						Ui.Field<TrackBar>(dialog, "trackBarTime").Value = 30;
+						Ui.Field<Button>(dialog, "buttonPreview").PerformClick();
+					});
+					BalloonClew preview = Ui.OpenForm<BalloonClew>();
+					Assert.Equal(30, Ui.Field<int>(preview, "noticeTime"));
+					Ui.Run(dialog, () =>
+					{
 						if (way == "close")
 							dialog.Close();
 						else

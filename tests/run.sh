@@ -14,5 +14,9 @@ if [ -z "$DISPLAY" ]; then
     xdpyinfo >/dev/null 2>&1 || { Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 & sleep 1; }
 fi
 packages=${NUGET_PACKAGES:-$HOME/.nuget/packages}
+set +e
 mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    "$here/bin/Release/net48/UOPT.Tests.dll" "$@"
+    "$here/bin/Release/net48/UOPT.Tests.dll" "$@" | tee "$work/out"
+status=${PIPESTATUS[0]}
+awk -F'[:,]' '/Total:/ { print "tests: " $2 - $4 - $6 - $8 " passed, " $4 + $6 " failed" }' "$work/out"
+exit $status
