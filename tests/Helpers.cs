@@ -189,14 +189,13 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 			// disabled form does not close.
 			BalloonGone();
 			if (main.IsAlive)
-			{
 				Ui.Post(Form, Form.Close);
-				main.Join(10000);
-			}
+			bool ended = main.Join(10000);
 			// The process would end here; in the test process the closed form's timers would go on.
 			foreach (string timer in new[] { "timerUOPT", "timerStateWatch", "timerMediaState", "timerCheckCDPower" })
 				Timer(timer).Enabled = false;
 			settings.Dispose();
+			Assert(ended, "UOPT did not close");
 		}
 	}
 }
