@@ -34,6 +34,20 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 
 		public void Dispose()
 		{
+			// Under Mono, closing one handle of a key (its own delayed save included) can void
+			// another open handle of the same key; a restore that meets that is done again.
+			try
+			{
+				Restore();
+			}
+			catch (IOException)
+			{
+				Restore();
+			}
+		}
+
+		void Restore()
+		{
 			if (values == null)
 			{
 				Registry.LocalMachine.DeleteSubKeyTree(path, false);
