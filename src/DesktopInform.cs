@@ -114,7 +114,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			// 
 			this.labelDurationLong.Location = new System.Drawing.Point(304, 72);
 			this.labelDurationLong.Name = "labelDurationLong";
-			this.labelDurationLong.Size = new System.Drawing.Size(70, 18);
+			this.labelDurationLong.Size = new System.Drawing.Size(84, 18);
 			// 
 			// label3S
 			// 
@@ -169,7 +169,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			// 
 			this.labelTransClear.Location = new System.Drawing.Point(304, 162);
 			this.labelTransClear.Name = "labelTransClear";
-			this.labelTransClear.Size = new System.Drawing.Size(70, 18);
+			this.labelTransClear.Size = new System.Drawing.Size(84, 18);
 			// 
 			// buttonOK
 			// 
@@ -199,7 +199,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			// 
 			this.AcceptButton = this.buttonOK;
 			this.CancelButton = this.buttonCancel;
-			this.ClientSize = new System.Drawing.Size(388, 250);
+			this.ClientSize = new System.Drawing.Size(396, 250);
 			this.Controls.Add(this.checkBoxEnable);
 			this.Controls.Add(this.labelDuration);
 			this.Controls.Add(this.labelDurationShort);
