@@ -589,6 +589,10 @@ namespace Sony.PELVOVAN.Utility.OPS
                 {
                     // Power is always put back on at start.
                     driverState.PutOnPower();
+
+                    // The drive has no tag while its power is cut: read it again now that it is on.
+                    cdControl.GetCDTag(out cdTag);
+                    driverState.cdTag = cdTag;
                 }
 
                 // Change Power items contents on Notify Icon and PopUp Menu.

@@ -25,6 +25,8 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 				Assert.Equal(1, Drive.Get("power"));
 				Assert.True(uopt.Shows(true));
 				Assert.True(uopt.State.isUOPTopen);
+				// The tag is read again once the power is on, so the 30 s wait starts.
+				Assert.True(Ui.WaitUntil(() => uopt.Timer("timerUOPT").Enabled, 15000));
 			}
 		}
 
