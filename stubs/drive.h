@@ -6,7 +6,7 @@
 
 #include <stdint.h>
 
-/* The drive's identity; stubs/setup.sh writes the same values into the registry. */
+/* The drive's identity; stubs/setup.py writes the same values into the registry. */
 #define DRIVE_LETTER   'E'
 #define DRIVE_VID      0x1a2b
 #define DRIVE_PID      0x3c4d

@@ -27,11 +27,6 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 			}
 		}
 
-		public static bool BalloonGone()
-		{
-			return Ui.WaitUntil(() => UOPT.clew == null || UOPT.clew.IsDisposed || !UOPT.clew.Visible, 15000);
-		}
-
 		public void Dispose()
 		{
 			// Under Mono, closing one handle of a key (its own delayed save included) can void
