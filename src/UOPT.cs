@@ -775,8 +775,9 @@ namespace Sony.PELVOVAN.Utility.OPS
                         /// Enter standby status.
                         case UOPTMessage.PBT_APMQUERYSUSPEND:
                         // Both messages stop every System.Timers timer and close the balloon.
-                        // Resume restarts only the watch and power-check timers. The state watch
-                        // re-enables timerUOPT, and media events re-enable timerMediaState.
+                        // Resume, or a refused suspend, restarts only the watch and power-check
+                        // timers. The state watch re-enables timerUOPT, and media events
+                        // re-enable timerMediaState.
                         case UOPTMessage.PBT_APMSUSPEND:
                             SystemSleep();
                             break;
@@ -784,6 +785,7 @@ namespace Sony.PELVOVAN.Utility.OPS
                         /// Resume from standby status.
                         case UOPTMessage.PBT_APMRESUMESUSPEND:
                         case 18: // PBT_APMRESUMEAUTOMATIC
+                        case 2: // PBT_APMQUERYSUSPENDFAILED
                             SystemResume();
                             break;
                     }

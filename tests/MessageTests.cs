@@ -146,6 +146,12 @@ namespace Sony.PELVOVAN.Utility.OPS.Tests
 
 				Send(UOPTMessage.WM_POWERBROADCAST, UOPTMessage.PBT_APMRESUMESUSPEND);
 				Assert.True(Ui.WaitUntil(() => uopt.Timer("timerStateWatch").Enabled && uopt.Timer("timerCheckCDPower").Enabled));
+
+				// A suspend that is asked for and then refused (PBT_APMQUERYSUSPENDFAILED, 2).
+				Send(UOPTMessage.WM_POWERBROADCAST, UOPTMessage.PBT_APMQUERYSUSPEND);
+				Assert.True(Ui.WaitUntil(() => !uopt.Timer("timerStateWatch").Enabled));
+				Send(UOPTMessage.WM_POWERBROADCAST, 2);
+				Assert.True(Ui.WaitUntil(() => uopt.Timer("timerStateWatch").Enabled && uopt.Timer("timerCheckCDPower").Enabled));
 			}
 		}
 	}
