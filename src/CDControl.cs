@@ -36,7 +36,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 		internal static extern uint GetDriveType(string lpRootPathName);
 
 		[DllImport("winmm.dll", EntryPoint = "mciSendString", CharSet = CharSet.Unicode )]
-		static extern long CDdoor(string lpstrCommand, string lpstrReturnString, long uReturnLength,	long hwndCallback);
+		static extern int CDdoor(string lpstrCommand, string lpstrReturnString, int uReturnLength, IntPtr hwndCallback);
 
 		[DllImport("KoralCommonDll.dll", CharSet = CharSet.Unicode)]
 		static extern int CDdoorIsOpen(string cdTag);
@@ -144,9 +144,9 @@ namespace Sony.PELVOVAN.Utility.OPS
 			{
 				// Opens an MCI alias, ejects and waits, then closes the alias so the next open can
 				// reuse the name "cd".
-				CDdoor("open " + cdTag + "/ type  cdaudio  alias  cd", "0", 0, 0);
-				CDdoor("set cd door open wait", "", 255, 0);
-				CDdoor("close cd", "0", 0, 0);
+				CDdoor("open " + cdTag + "/ type  cdaudio  alias  cd", "0", 0, IntPtr.Zero);
+				CDdoor("set cd door open wait", "", 255, IntPtr.Zero);
+				CDdoor("close cd", "0", 0, IntPtr.Zero);
 				return true;
 			}
 			return false;
@@ -251,16 +251,16 @@ namespace Sony.PELVOVAN.Utility.OPS
 					if (MciSendString(MyCommand, lpszRet, lpszRet.Length, new System.IntPtr(0)) == 0)
 					{
 						HasMedia = lpszRet.ToString().Trim();
-						if ( HasMedia != "" )
-						{
-							// A reply other than "true" or "false" throws FormatException to the
-							// caller.
-							MediaState = System.Convert.ToBoolean(FixString(HasMedia));
-						}
-						// Close The CD Device
-						lpszRet = GetStringBuilder();
-						MyCommand = "close cd";
-						MciSendString(MyCommand, lpszRet, lpszRet.Length, new System.IntPtr(0));
+					}
+					// Close The CD Device
+					lpszRet = GetStringBuilder();
+					MyCommand = "close cd";
+					MciSendString(MyCommand, lpszRet, lpszRet.Length, new System.IntPtr(0));
+					if ( HasMedia != "" )
+					{
+						// A reply other than "true" or "false" throws FormatException to the
+						// caller, after the device is closed.
+						MediaState = System.Convert.ToBoolean(FixString(HasMedia));
 					}
 				}
 			}
@@ -310,22 +310,28 @@ namespace Sony.PELVOVAN.Utility.OPS
 								ArrayList cdlist = GetCDList();
 								if (cdlist.Count != 0)
 								{
-									keyMounteddevices = Registry.LocalMachine.OpenSubKey("SYSTEM\\MountedDevices");
+									if (keyMounteddevices == null)
+									{
+										keyMounteddevices = Registry.LocalMachine.OpenSubKey("SYSTEM\\MountedDevices");
+									}
 									foreach ( string i in cdlist)
 									{
 										// The drive root "E:\" becomes "E:". Its MountedDevices
 										// value is UTF-16 text split on '#', and the
 										// second-to-last segment names the device instance.
 										object tag = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1));
-										byte[] bytelist = (byte[])tag;
+										byte[] bytelist = tag as byte[];
+										if (bytelist == null)
+										{
+											continue;
+										}
 										string  ss  = System.Text.Encoding.Unicode.GetString(bytelist);                
 										string[] sr;
 										sr = ss.Split('#');
                                     
-										// This needs at least two segments. A missing value or a
-										// shorter string throws, and the catch below returns
-										// false.
-										if (driveinstance + "&0" == sr[sr.Length-2])
+										// A drive with no value, or with fewer than two
+										// segments, is skipped and the next one is tried.
+										if (sr.Length > 1 && driveinstance + "&0" == sr[sr.Length-2])
 										{									
 											cdTag = i.Remove(2,1);
 											result = true;
@@ -401,16 +407,23 @@ namespace Sony.PELVOVAN.Utility.OPS
 								ArrayList cdlist = GetCDList();
 								if (cdlist.Count != 0)
 								{
-									keyMounteddevices = Registry.LocalMachine.OpenSubKey("SYSTEM\\MountedDevices");
+									if (keyMounteddevices == null)
+									{
+										keyMounteddevices = Registry.LocalMachine.OpenSubKey("SYSTEM\\MountedDevices");
+									}
 									foreach ( string i in cdlist)
 									{
 										object tag = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1));
-										byte[] bytelist = (byte[])tag;
+										byte[] bytelist = tag as byte[];
+										if (bytelist == null)
+										{
+											continue;
+										}
 										string  ss  = System.Text.Encoding.Unicode.GetString(bytelist);                
 										string[] sr;
 										sr = ss.Split('#');
                                     
-										if (driveinstance + "&0" == sr[sr.Length-2])
+										if (sr.Length > 1 && driveinstance + "&0" == sr[sr.Length-2])
 										{
 											cdInstance = sr[sr.Length-2];
 											result = true;
