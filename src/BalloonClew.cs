@@ -259,6 +259,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			Brush brush = new System.Drawing.Drawing2D.LinearGradientBrush(this.ClientRectangle, color1, color2, System.Drawing.Drawing2D.LinearGradientMode.Vertical);
 
 			gra.FillRectangle(brush, this.ClientRectangle);
+			brush.Dispose();
 		}
         //************************************************************************
         // Function    :	BalloonClew_Resize

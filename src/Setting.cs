@@ -70,6 +70,10 @@ namespace Sony.PELVOVAN.Utility.OPS
                 {
                     regKeyForRead.Close();
                 }
+                if (regKeyForWrite != null)
+                {
+                    regKeyForWrite.Close();
+                }
             }
         }
 
@@ -213,6 +217,10 @@ namespace Sony.PELVOVAN.Utility.OPS
                 if (regKeyForRead != null)
                 {
                     regKeyForRead.Close();
+                }
+                if (regKeyForWrite != null)
+                {
+                    regKeyForWrite.Close();
                 }
             }
         }
@@ -392,6 +400,7 @@ namespace Sony.PELVOVAN.Utility.OPS
                     cdInstance = values[values.Length - 1];
 
                     isOK = true;
+                    regKeyForRead.Close();
                 }
             }
             catch

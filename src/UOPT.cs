@@ -108,12 +108,13 @@ namespace Sony.PELVOVAN.Utility.OPS
         private bool connect = true;
 
         /// <summary>
-        /// Both start signalled. Each tick resets its event while it works and sets it at the end.
+        /// Both start signalled. Each tick's check also resets its event, in one step, and the tick
+        /// sets it at the end.
         /// A tick that fires while the previous one is still running sees the event unset and
         /// returns at once.
         /// </summary>
-        private System.Threading.ManualResetEvent m_MediaEvent = new System.Threading.ManualResetEvent(true);
-        private System.Threading.ManualResetEvent m_StateEvent = new System.Threading.ManualResetEvent(true);
+        private System.Threading.AutoResetEvent m_MediaEvent = new System.Threading.AutoResetEvent(true);
+        private System.Threading.AutoResetEvent m_StateEvent = new System.Threading.AutoResetEvent(true);
 
 		/// <summary>
 		/// Exceptions are swallowed, and any later steps in the constructor are then skipped.
@@ -341,6 +342,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 						// ShowDialog blocks. Its result is not checked, so the steps below run
 						// after the prompt closes either way.
 						cutOffClew.ShowDialog();
+						cutOffClew.Dispose();
 					}
 
 					CDControl cdControl = new CDControl();
@@ -1077,6 +1079,7 @@ namespace Sony.PELVOVAN.Utility.OPS
                 DesktopInform desktopInformWindow = new DesktopInform();
                  DriverState.isDesktopInformOpen = true;
                 desktopInformWindow.ShowDialog();
+                desktopInformWindow.Dispose();
             }
         }
 
