@@ -18,7 +18,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 		/// Request codes for the driver call: 54 reads the power state and 53 sets it.
 		/// </summary>
 		private const int CALLDRIVER_GET_CD_POWER = 54;
-		private const int CSLLDRIVER_SET_CD_POWER = 53;
+		private const int CALLDRIVER_SET_CD_POWER = 53;
 
 		private const int OPERATE_SUCCEED = 1;
 		private const int OPERATE_ERROR = 0;
@@ -88,7 +88,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			// driver call succeeded.
 			int cutpower = OPERATE_ERROR;
 
-			return KoralSuCallDriver(CSLLDRIVER_SET_CD_POWER,  ref cutpower);
+			return KoralSuCallDriver(CALLDRIVER_SET_CD_POWER,  ref cutpower);
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 		public bool PutOnCDPower()
 		{
 			int putpower = OPERATE_SUCCEED;
-			return KoralSuCallDriver(CSLLDRIVER_SET_CD_POWER, ref putpower);
+			return KoralSuCallDriver(CALLDRIVER_SET_CD_POWER, ref putpower);
 		}
 
 		#endregion

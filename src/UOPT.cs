@@ -142,10 +142,10 @@ namespace Sony.PELVOVAN.Utility.OPS
 				notifyIconUOPT.Icon = mTrayIconPutOn;
                 notifyIconUOPT.Text = StringTable.TIP_PUTON;
 
-				// Set before MeunInit, which closes UOPT mode only when this is false.
+				// Set before MenuInit, which closes UOPT mode only when this is false.
 				driverState.isAdministrator = true;
 
-				MeunInit();
+				MenuInit();
 
 				// Nothing is shown in the taskbar; the tray icon is the only visible UI.
 				this.ShowInTaskbar = false;
@@ -277,7 +277,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 		/// Must run after InitializeComponent and StringTable.LoadStringResource, because it reads
 		/// both.
 		/// </summary>
-		public void MeunInit()
+		public void MenuInit()
 		{
             this.menuItem1.Text = StringTable.MENU_EJECT;
             this.menuItem2.Text = StringTable.MENU_POWEROFF;
@@ -915,9 +915,9 @@ namespace Sony.PELVOVAN.Utility.OPS
                                 if (!driverState.isCDdoorOpen)
                                 {
                                     string szDrive = "";
-                                    CDControl cdcontrole = new CDControl();
+                                    CDControl cdControl = new CDControl();
 
-                                    cdcontrole.GetCDTag(out szDrive);
+                                    cdControl.GetCDTag(out szDrive);
                                     try
                                     {
                                         // Exceptions from the native call are ignored so the watch
