@@ -30,8 +30,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 		int noticeTime = 7;	//Second
 		int noticeClarity = 20;
 
-		// isCutOff:	Power State, 0: Power Off 1: Power On 2: occuring Balloon that because of playing CD/DVD
-		int isCutOff;
+		// clewContent:	Power State, 0: Power Off 1: Power On 2: occuring Balloon that because of playing CD/DVD
+		int clewContent;
 
 		/// <summary>
 		/// True only through the two-argument constructor. In that case the stored settings are not
@@ -39,9 +39,9 @@ namespace Sony.PELVOVAN.Utility.OPS
 		/// </summary>
 		bool preview = false;
 
-		public BalloonClew(int isClewCutOff)
+		public BalloonClew(int content)
 		{
-			isCutOff = isClewCutOff;
+			clewContent = content;
 
 			//
 			// Windows フォーム デザイナ サポートに必要です。
@@ -63,7 +63,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 			preview = true;
 			noticeTime = clewTime;
 			noticeClarity = clewOpacity;
-			isCutOff = UOPT.currentPowerState;
+			clewContent = UOPT.currentPowerState;
 
 			//
 			// Windows フォーム デザイナ サポートに必要です。
@@ -159,7 +159,7 @@ namespace Sony.PELVOVAN.Utility.OPS
             Clew.Font = currentFont;
 
             // Set notice text according to power state
-			switch(isCutOff)
+			switch(clewContent)
 			{
 				case 0:
 					Clew.Text = StringTable.CLEW_CUTOFF;

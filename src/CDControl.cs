@@ -56,7 +56,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 		{
 			int i = 1;
 			
-			bool kc ;
+			bool isCutOff ;
 
 			// Reports cut off only when the call succeeds and returns 0. A failed call reports the
 			// drive as powered.
@@ -64,19 +64,19 @@ namespace Sony.PELVOVAN.Utility.OPS
 			{
 				if(i == OPERATE_ERROR)
 				{
-					kc = true;
+					isCutOff = true;
 				}
 				else
 				{
-					kc = false;
+					isCutOff = false;
 				}
 			}
 			else
 			{
-				kc = false;
+				isCutOff = false;
 			}
 
-			return kc;
+			return isCutOff;
 		}
 
 		/// <summary>

@@ -387,8 +387,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 						balloonClewContent = 2;
 						// BalloonClewThread blocks in ShowDialog, so it runs on its own thread. It
 						// reads the static balloonClewContent set just before.
-						System.Threading.Thread instance = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
-						instance.Start();
+						System.Threading.Thread balloonThread = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
+						balloonThread.Start();
 					}
 					else
 					{
@@ -1028,8 +1028,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 					if(Setting.ReadBalloonSetting())
 					{
 						balloonClewContent = 0;
-						System.Threading.Thread instance = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
-						instance.Start();
+						System.Threading.Thread balloonThread = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
+						balloonThread.Start();
 					}
 				}
 				else
@@ -1059,8 +1059,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 					{
 						balloonClewContent = 1;
 
-						System.Threading.Thread instance = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
-						instance.Start();
+						System.Threading.Thread balloonThread = new System.Threading.Thread(new System.Threading.ThreadStart(BalloonClewThread));
+						balloonThread.Start();
 					}
 					isStartup = false;
 				}
