@@ -294,7 +294,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 				double intervalTmp = 0;
 				// Subtracts an estimate of the fade-in time from the display time. For example,
 				// opacity 0.8 gives 0.8 / 0.06 × 100 × 3 = 4000 ms, so 7000 ms leaves 3000 ms.
-				intervalTmp = timerClew.Interval - (double)(opacity / 0.06 * 100.0 * 3.0);
+				intervalTmp = timerClew.Interval - opacity / 0.06 * 100.0 * 3.0;
 
 				if (intervalTmp > 0)
 				{

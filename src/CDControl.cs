@@ -231,15 +231,12 @@ namespace Sony.PELVOVAN.Utility.OPS
 			}
 			else
 			{
-				string CDRom;
 				StringBuilder  lpszRet;
 				string MyCommand;
 				string HasMedia = "";
 
-				CDRom = cdTag;                
-
 				lpszRet = GetStringBuilder();
-				MyCommand = "open " + CDRom + "\\ type cdaudio alias cd";
+				MyCommand = "open " + cdTag + "\\ type cdaudio alias cd";
 
 				// MCI returns 0 on success. If open fails, MediaState stays false and the method
 				// reports no media.
@@ -290,7 +287,6 @@ namespace Sony.PELVOVAN.Utility.OPS
 					string sVid = vid.ToString("x4");
 					string sPid = pid.ToString("x4");
 
-					string driveinstance;
 					string lastkey = "Vid_" + sVid + "&Pid_" + sPid;
 
 					//Get Optical Drive Instance
@@ -302,10 +298,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 						string[] Sbkeys = keyUSB.GetSubKeyNames();
 						if (Sbkeys.Length > 0)
 						{
-							foreach (string subkey in Sbkeys)
+							foreach (string driveinstance in Sbkeys)
 							{
-								driveinstance = subkey;
- 
 								// Get CD Drive nubmer
 								ArrayList cdlist = GetCDList();
 								if (cdlist.Count != 0)
@@ -319,8 +313,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 										// The drive root "E:\" becomes "E:". Its MountedDevices
 										// value is UTF-16 text split on '#', and the
 										// second-to-last segment names the device instance.
-										object tag = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1));
-										byte[] bytelist = tag as byte[];
+										byte[] bytelist = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1)) as byte[];
 										if (bytelist == null)
 										{
 											continue;
@@ -387,7 +380,6 @@ namespace Sony.PELVOVAN.Utility.OPS
 					string sVid = vid.ToString("x4");
 					string sPid = pid.ToString("x4");
 
-					string driveinstance;
 					string lastkey = "Vid_" + sVid + "&Pid_" + sPid;
 
 					//Get Optical Drive Instance
@@ -399,10 +391,8 @@ namespace Sony.PELVOVAN.Utility.OPS
 						string[] Sbkeys = keyUSB.GetSubKeyNames();
 						if (Sbkeys.Length > 0)
 						{
-							foreach (string subkey in Sbkeys)
+							foreach (string driveinstance in Sbkeys)
 							{
-								driveinstance = subkey;
- 
 								// Get CD Drive nubmer
 								ArrayList cdlist = GetCDList();
 								if (cdlist.Count != 0)
@@ -413,8 +403,7 @@ namespace Sony.PELVOVAN.Utility.OPS
 									}
 									foreach ( string i in cdlist)
 									{
-										object tag = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1));
-										byte[] bytelist = tag as byte[];
+										byte[] bytelist = keyMounteddevices.GetValue("\\DosDevices\\" + i.Remove(2,1)) as byte[];
 										if (bytelist == null)
 										{
 											continue;

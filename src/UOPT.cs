@@ -970,7 +970,6 @@ namespace Sony.PELVOVAN.Utility.OPS
 				{
 					this.m_MediaEvent.Reset();
 
-					CDControl cdControl = new CDControl();
 					/// if insert media
 					if(!DriverState.isRemoveMedia)
 					{
