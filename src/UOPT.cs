@@ -895,8 +895,6 @@ namespace Sony.PELVOVAN.Utility.OPS
                 }
                 else
                 {
-                    this.m_StateEvent.Reset();
-
                     if (driverState.isLogOn)
                     {
                         if (!driverState.isPowerCutOff && driverState.isUOPTopen)
@@ -968,8 +966,6 @@ namespace Sony.PELVOVAN.Utility.OPS
 				}
 				else
 				{
-					this.m_MediaEvent.Reset();
-
 					/// if insert media
 					if(!DriverState.isRemoveMedia)
 					{
